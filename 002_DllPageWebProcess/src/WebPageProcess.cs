@@ -367,7 +367,7 @@ namespace DllPageWebProcess {
                 
             {
                 mshtml.HTMLDocument mydoc = NavigateBrowser.Document.DomDocument as mshtml.HTMLDocument;
-                StrEmailValue = "toto@mail.example";
+                StrEmailValue = new DllPagesJaunesPro.DllPagesJaunesPro().GetEmailDataFromHtmlFile(mydoc);
                     return;
             
             }

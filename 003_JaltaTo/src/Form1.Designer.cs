@@ -22,6 +22,7 @@ namespace JaltaTo
             this.BtAnnuler = new System.Windows.Forms.Button();
             this.UpdateTimer = new System.Windows.Forms.Timer(this.components);
             this.lbl_progressValue = new System.Windows.Forms.Label();
+            this.notifyIcon1 = new System.Windows.Forms.NotifyIcon(this.components);
             this.SuspendLayout();
             // 
             // LbTextInfo
@@ -65,6 +66,13 @@ namespace JaltaTo
             this.lbl_progressValue.Size = new System.Drawing.Size(0, 13);
             this.lbl_progressValue.TabIndex = 3;
             // 
+            // notifyIcon1
+            // 
+            this.notifyIcon1.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
+            this.notifyIcon1.Text = "Pelrolix LiveUpdate";
+            this.notifyIcon1.Visible = true;
+            this.notifyIcon1.Click += new System.EventHandler(this.notifyIcon1_Click);
+            // 
             // Form1
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
@@ -94,5 +102,6 @@ namespace JaltaTo
         private System.Windows.Forms.Button BtAnnuler;
         private System.Windows.Forms.Timer UpdateTimer;
         private System.Windows.Forms.Label lbl_progressValue;
+        private System.Windows.Forms.NotifyIcon notifyIcon1;
     }
 }
