@@ -149,11 +149,11 @@ namespace DllPagesJaunesPro
                                                                 if (!string.IsNullOrEmpty(adrchildelt.className) && adrchildelt.className.Equals("Address", StringComparison.CurrentCultureIgnoreCase))
                                                                 {
                                                                     mshtml.IHTMLElementCollection addresschild = adrchildelt.children as mshtml.IHTMLElementCollection;
-                                                                    // When the Address element exposes no child
-                                                                    // collection, its own text is parsed; otherwise the
+                                                                    // When the Address element has no child element,
+                                                                    // its own text is parsed; otherwise the
                                                                     // text of each of its A children is parsed in the
                                                                     // else branch below, using the same splitting rules.
-                                                                    if (addresschild == null || addresschild.length < 0)
+                                                                    if (addresschild == null || addresschild.length == 0)
                                                                     {
                                                                         string strAddressValue = adrchildelt.innerText;
                                                                         if (!string.IsNullOrEmpty(strAddressValue))
