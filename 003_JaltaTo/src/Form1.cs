@@ -261,6 +261,8 @@ namespace JaltaTo
             Microsoft.Win32.RegistryKey dateversionKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(regDateversion, true);
             Microsoft.Win32.RegistryKey Numversionkey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(regNumvers, true);
             regSerial = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(cheminCle, true);
+            if (regSerial != null)
+                serial = Convert.ToString(regSerial.GetValue("Serial", ""));
 
             String dtnow = "01/01/09";
             String vnow = "1.0.0.0";
@@ -269,7 +271,7 @@ namespace JaltaTo
             {
                 if (dateversionKey == null)
                 {
-                    dateversionKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("regDateversion");
+                    dateversionKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regDateversion);
                     dateversionKey.SetValue("regDateversion", dtnow, Microsoft.Win32.RegistryValueKind.String);
                     refDateversion = dtnow;
                     dateversionKey.Close();
@@ -287,7 +289,7 @@ namespace JaltaTo
 
                 if (Numversionkey == null)
                 {
-                    Numversionkey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("regNumvers");
+                    Numversionkey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regNumvers);
                     Numversionkey.SetValue("regNumvers", vnow, Microsoft.Win32.RegistryValueKind.String);
                     refNumvers = vnow;
                     Numversionkey.Close();
@@ -558,12 +560,12 @@ namespace JaltaTo
 
             if (Numversionkey == null)
             {
-                Numversionkey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("regNumvers");
+                Numversionkey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regNumvers);
             }
 
             if (dateversionKey == null)
             {
-                dateversionKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("regDateversion");
+                dateversionKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(regDateversion);
             }
 
             Numversionkey.SetValue("regNumvers", versionValue);
