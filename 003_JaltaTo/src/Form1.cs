@@ -897,7 +897,7 @@ namespace JaltaTo
                     e.Cancel = true;
                 }
             }
-            else
+            else if (e.CloseReason != CloseReason.ApplicationExitCall) // fermeture venue d'Application.Exit : ne pas le rappeler
             {
                 Application.Exit();
             }
