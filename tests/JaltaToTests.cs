@@ -180,7 +180,8 @@ namespace Tests
             Assert.Equal("version 1.0.1.0", File.ReadAllText(Path.Combine(produit, "lisezmoi.txt")));
             Assert.False(File.Exists(Path.Combine(upload, "lisezmoi.txt")));
             Assert.Equal("1.0.1.0", Version());
-            Assert.Equal(0, RunUpdater("Webcontact", produit, "update.xml", "COMM", ""));
+            // relancé avec SHOW : un seul message, « à jour »
+            Assert.Equal(1, RunUpdater("Webcontact", produit, "update.xml", "COMM", "SHOW"));
         }
 
         [Fact]

@@ -259,7 +259,6 @@ namespace JaltaTo
         private bool lectureRegistre()
         {
             Microsoft.Win32.RegistryKey dateversionKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(regDateversion, true);
-            Microsoft.Win32.RegistryKey Numversionkey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(regNumvers, true);
             regSerial = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(cheminCle, true);
             if (regSerial != null)
                 serial = Convert.ToString(regSerial.GetValue("Serial", ""));
@@ -286,6 +285,9 @@ namespace JaltaTo
                     }
                     dateversionKey.Close();
                 }
+
+                // ouverte une fois dateversionKey fermée : même chemin, et Mono partage la clé entre les deux
+                Microsoft.Win32.RegistryKey Numversionkey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(regNumvers, true);
 
                 if (Numversionkey == null)
                 {
