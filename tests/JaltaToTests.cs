@@ -18,6 +18,7 @@ namespace Tests
     public class UpdateServer : IDisposable
     {
         public readonly Dictionary<string, string> Files = new Dictionary<string, string>();
+        public readonly HashSet<string> WithoutLength = new HashSet<string>();
         private readonly HttpListener listener = new HttpListener();
 
         public UpdateServer()
@@ -38,7 +39,10 @@ namespace Tests
                     if (Files.TryGetValue(context.Request.Url.AbsolutePath, out body))
                     {
                         byte[] bytes = Encoding.UTF8.GetBytes(body);
-                        context.Response.ContentLength64 = bytes.Length;
+                        if (WithoutLength.Contains(context.Request.Url.AbsolutePath))
+                            context.Response.SendChunked = true;
+                        else
+                            context.Response.ContentLength64 = bytes.Length;
                         context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                     }
                     else
@@ -70,6 +74,7 @@ namespace Tests
         {
             this.server = server;
             server.Files.Clear();
+            server.WithoutLength.Clear();
             Registry.CurrentUser.DeleteSubKeyTree(Cle, false);
             if (Directory.Exists(upload))
                 Directory.Delete(upload, true);
@@ -159,6 +164,26 @@ namespace Tests
                 Assert.Equal("1.0.0.0", Version());
                 Assert.False(form.lireXML());
             }
+        }
+
+        [Fact]
+        public void J5_ManifestSentWithoutItsLengthIsRead()
+        {
+            server.Files[Manifeste] = Manifest("1.0.0.0");
+            server.WithoutLength.Add(Manifeste);
+            using (Form1 form = NewForm("update.xml", "COMM"))
+                Assert.True(form.EffectuerMsJ());
+        }
+
+        [Fact]
+        public void J5_OlderVersionIsNotOfferedWhateverItsDigitCount()
+        {
+            server.Files[Manifeste] = Manifest("1.0.10.0");
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Cle + "\\Version"))
+                key.SetValue("regNumvers", "2.0.0.0");
+
+            Assert.Equal(0, RunUpdater("Webcontact", produit, "update.xml", "COMM", ""));
+            Assert.Equal("2.0.0.0", Version());
         }
 
         [Fact]

@@ -471,7 +471,7 @@ namespace JaltaTo
                 else
                 {
 
-                    if (int.Parse(vMj.ToString().Trim()) > int.Parse(vRegistre.ToString().Trim()))
+                    if (new Version(versionValue.ToString()) > new Version(refNumvers.Trim()))
                     {
                         if (System.Windows.Forms.MessageBox.Show(Properties.Resources.msgaskupdate
                             , JaltaTo.Properties.Resources.titre_live, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
@@ -721,7 +721,8 @@ namespace JaltaTo
 
                 TOTAL_LENGTH = wResp.ContentLength;
 
-                MethodeDelegateInitPB(TOTAL_LENGTH, LoadFilesProgessBar);
+                // -1 quand le serveur ne donne pas la taille : barre à 0, pas de pourcentage
+                MethodeDelegateInitPB(Math.Max(TOTAL_LENGTH, 0), LoadFilesProgessBar);
                 MethodeDelegateTxt("", lbl_progressValue);
 
                 byte[] bResp = new byte[BLOCK_SIZE];
@@ -739,7 +740,8 @@ namespace JaltaTo
                     double Pouc = (TOTAL_SIZE * 100) / TOTAL_LENGTH;
 
                     IncrementProgress(TOTAL_SIZE);
-                    MethodeDelegateTxt(Pouc.ToString("0.0") + "%", lbl_progressValue);
+                    if (TOTAL_LENGTH > 0)
+                        MethodeDelegateTxt(Pouc.ToString("0.0") + "%", lbl_progressValue);
                     Application.DoEvents();
                 }
 
@@ -875,8 +877,11 @@ namespace JaltaTo
                 }
                 Close();
             }
-            catch
+            catch (Exception Exp)
             {
+                MessageBox.Show(Exp.Message
+                , JaltaTo.Properties.Resources.titre_live, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                Close();
             }
         }
 
