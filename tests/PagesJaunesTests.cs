@@ -126,6 +126,14 @@ namespace Tests
         }
 
         [Fact]
+        public void ListingThatFailsLeavesNothingToTheNext()
+        {
+            string failing = Article(Martin, Address("<a>12 rue des Lilas, 75001 Paris</a>") + Navbar(true, "", "x"));
+            string[] fields = Fields(failing + Article("Au Bon Pain", Navbar(false, "", "contacterParEmail0654321")));
+            Assert.Equal(new[] { "Au Bon Pain", "", "", "" }, new[] { fields[0], fields[1], fields[2], fields[9] });
+        }
+
+        [Fact]
         public void RegistrationLineGoesUnderItsFirstLabelAndNeedsAColon()
         {
             string[] fields = Fields(Article(Martin, "", MainContent("<li>NAF ou SIRET : 999</li><li>Effectif 10</li>")));
@@ -155,10 +163,12 @@ namespace Tests
                 + field + "</div></div></div></form>";
         }
 
-        [Fact]
-        public void J2_ContactFormGivesTheEmail()
+        [Theory]
+        [InlineData("<input id=\"email\" value=\"contact@martin.example\" type=\"text\">")]
+        [InlineData("<input id=email value=contact@martin.example type=text>")]
+        public void J2_ContactFormGivesTheEmail(string field)
         {
-            mshtml.HTMLDocument doc = Page(ContactForm("<label>Email</label><input id=\"email\" value=\"contact@martin.example\" type=\"text\">"));
+            mshtml.HTMLDocument doc = Page(ContactForm("<label>Email</label>" + field));
             Assert.Equal("contact@martin.example", new DllPagesJaunesPro.DllPagesJaunesPro().GetEmailDataFromHtmlFile(doc));
         }
 

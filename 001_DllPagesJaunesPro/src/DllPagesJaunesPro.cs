@@ -86,9 +86,9 @@ namespace DllPagesJaunesPro
                 foreach (mshtml.IHTMLElement divelt in divs)
                 {
 
-                    // Any exception thrown while reading an article is swallowed here. Because the
-                    // slot-clearing lines sit inside the same try, values gathered before the
-                    // throw, and blmail, remain set when the next article starts.
+                    // Any exception thrown while reading an article is swallowed here; the slots
+                    // and blmail are cleared in the finally, so nothing gathered before the throw
+                    // reaches the next article.
                     try
                     {
                         if (divelt != null)
@@ -675,29 +675,6 @@ namespace DllPagesJaunesPro
 
                             }
 
-                            // Clearing every used slot is needed because the address, town and
-                            // category slots are built with +=, and phone slots are filled only
-                            // when empty; without the reset one article's values would leak into
-                            // the next.
-                            TypeTitle[0] = "";
-                            TypeTitle[1] = "";
-                            TypeTitle[2] = "";
-                            TypeTitle[3] = "";
-
-                            TypeTitle[5] = "";
-                            TypeTitle[6] = "";
-                            TypeTitle[7] = "";
-                            TypeTitle[8] = "";
-                            TypeTitle[9] = "";
-                            TypeTitle[10] = "";
-                            TypeTitle[11] = "";
-                            TypeTitle[12] = "";
-                            TypeTitle[13] = "";
-                            TypeTitle[14] = "";//rubrique
-
-                            // The email flag is cleared for the same reason, so an itemEmail in
-                            // one article cannot let the next article record a contact id.
-                            blmail = false;//sentinella
 
 
 
@@ -706,6 +683,32 @@ namespace DllPagesJaunesPro
                     catch (Exception e)
                     {
 
+                    }
+                    finally
+                    {
+                        // Clearing every used slot is needed because the address, town and
+                        // category slots are built with +=, and phone slots are filled only
+                        // when empty; without the reset one article's values would leak into
+                        // the next.
+                        TypeTitle[0] = "";
+                        TypeTitle[1] = "";
+                        TypeTitle[2] = "";
+                        TypeTitle[3] = "";
+
+                        TypeTitle[5] = "";
+                        TypeTitle[6] = "";
+                        TypeTitle[7] = "";
+                        TypeTitle[8] = "";
+                        TypeTitle[9] = "";
+                        TypeTitle[10] = "";
+                        TypeTitle[11] = "";
+                        TypeTitle[12] = "";
+                        TypeTitle[13] = "";
+                        TypeTitle[14] = "";//rubrique
+
+                        // The email flag is cleared for the same reason, so an itemEmail in
+                        // one article cannot let the next article record a contact id.
+                        blmail = false;//sentinella
                     }
                 }
 
@@ -982,6 +985,8 @@ namespace DllPagesJaunesPro
                                                                                 if (strval.StartsWith("value="))
                                                                                 {
                                                                                     int posquotes = strval.IndexOf('"');
+                                                                                    if (posquotes < 0) // unquoted value, as MSHTML serializes it
+                                                                                        posquotes = "value=".Length;
 
                                                                                     strEmailvalue = strval.Substring(posquotes);
                                                                                     strEmailvalue = strEmailvalue.Replace('"', ' ');// replace all " with " "
