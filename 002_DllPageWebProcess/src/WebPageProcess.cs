@@ -300,7 +300,9 @@ namespace DllPageWebProcess {
         {
             try
             {
-                NavigateBrowser.AllowNavigation = false;
+                // la page demandée se charge ; une fois chargée, elle ne peut plus naviguer ailleurs
+                NavigateBrowser.AllowNavigation = true;
+                StrEmailValue = "";
                 NavigateBrowser.Navigate(new Uri(strurl));
                 do
                 {
@@ -308,13 +310,15 @@ namespace DllPageWebProcess {
                     System.Windows.Forms.Application.DoEvents();
                     System.Threading.Thread.Sleep(500);
                 }while(NavigateBrowser.ReadyState != System.Windows.Forms.WebBrowserReadyState.Complete);
+                NavigateBrowser.AllowNavigation = false;
              } catch(Exception ex) {
                 StrEmailValue = ex.Message;
              }
             return (StrEmailValue);
         }
 
-        public void GetPagesJaunesEmailData(string strAdr)
+        // Rend l'email de chaque id, à la même place que l'id dans strAdr ("" sans email, null pour un id vide)
+        public String[] GetPagesJaunesEmailData(string strAdr)
         {
             string stradress ="http://www.pagesjaunes.fr/trouverlesprofessionnels/afficherQqfd.do?idBloc={0}";
             string strUrl, straid;
@@ -326,9 +330,12 @@ namespace DllPageWebProcess {
 
             String strAdrBloc =strAdr;
             saAdr = strAdrBloc.Split(';');
+            saContactData = new String[saAdr.Length];
 
             //Cree l'objet WebBrowser pour la gestion de l'url et des evenements
             // de navigation
+            if (NavigateBrowser != null)
+                NavigateBrowser.Dispose();
             NavigateBrowser =new WebBrowser();
             NavigateBrowser.ScriptErrorsSuppressed = true;
             // add handler for the document completed event
@@ -348,11 +355,14 @@ namespace DllPageWebProcess {
                         strUrl =string.Format(stradress,straid);
                         StrHtmlPageJaune = GetUrlEmailData(strUrl);
                         if( !StrHtmlPageJaune.Contains("@") ) StrHtmlPageJaune="";
+                        saContactData[iRetRes] = StrHtmlPageJaune;
                      }
+                    iRetRes++;
                 }
             } catch(Exception ex) {
                 str=ex.Message;
               }
+            return saContactData;
         }
 
         private void navig_web_DocumentCompleted(object sender,
