@@ -3,7 +3,7 @@ using System.IO;
 using Microsoft.Win32;
 
 // Exemple : Exemple.exe <page.html> [url de la page]
-// Lit une page de résultats enregistrée, écrit ses fiches (J1) et lit l'email du formulaire de contact (J2).
+// Lit une page de résultats enregistrée, écrit ses fiches (GetDataFromPJHtmlFichier) et lit l'email du formulaire de contact (GetEmailDataFromHtmlFile).
 class Exemple
 {
     static void Main(string[] args)

@@ -131,7 +131,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J4_SecondInstanceByTheSameNameIsToldOneIsRunning()
+        public void SecondInstanceByTheSameNameIsToldOneIsRunning()
         {
             using (InstanceApp first = new InstanceApp("JaltaTo-test"))
             {
@@ -142,7 +142,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J4_WithoutItsArgumentsTheUpdaterEndsByItself()
+        public void WithoutItsArgumentsTheUpdaterEndsByItself()
         {
             // un processus à part : sous Mono, une boucle sans fenêtre ne se termine que sur le premier thread WinForms
             ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + typeof(AppliContext).Assembly.Location + "\" Webcontact") { UseShellExecute = false };
@@ -154,7 +154,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J5_UpdateCheckFetchesTheManifestAndRecordsTheVersionKey()
+        public void UpdateCheckFetchesTheManifestAndRecordsTheVersionKey()
         {
             server.Files[Manifeste] = Manifest("1.0.0.0");
             using (Form1 form = NewForm("update.xml", "COMM"))
@@ -167,7 +167,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J5_ManifestSentWithoutItsLengthIsRead()
+        public void ManifestSentWithoutItsLengthIsRead()
         {
             server.Files[Manifeste] = Manifest("1.0.0.0");
             server.WithoutLength.Add(Manifeste);
@@ -176,7 +176,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J5_OlderVersionIsNotOfferedWhateverItsDigitCount()
+        public void OlderVersionIsNotOfferedWhateverItsDigitCount()
         {
             server.Files[Manifeste] = Manifest("1.0.10.0");
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Cle + "\\Version"))
@@ -187,7 +187,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J5_NoManifestOnTheServerGivesFalse()
+        public void NoManifestOnTheServerGivesFalse()
         {
             server.Files[Manifeste] = Manifest("2.0.0.0");
             using (Form1 form = NewForm("update.xml", "EVAL"))
@@ -195,7 +195,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J6_AcceptedUpdateIsMovedIntoTheProductAndNotOfferedAgain()
+        public void AcceptedUpdateIsMovedIntoTheProductAndNotOfferedAgain()
         {
             server.Files[Manifeste] = Manifest("1.0.1.0", "lisezmoi.txt");
             server.Files["/Webcontact/Full/lisezmoi.txt"] = "version 1.0.1.0";
@@ -210,7 +210,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J6_FileNameLeavingTheUploadFolderStopsTheUpdate()
+        public void FileNameLeavingTheUploadFolderStopsTheUpdate()
         {
             server.Files[Manifeste] = Manifest("1.0.1.0", "../evade.txt");
             server.Files["/Webcontact/evade.txt"] = "hors du dossier";
@@ -222,7 +222,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J7_WarrantyCheckWithARegisteredSerialIsRefused()
+        public void WarrantyCheckWithARegisteredSerialIsRefused()
         {
             server.Files[Manifeste] = Manifest("1.0.0.0");
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(Cle + "\\Serial"))
@@ -246,7 +246,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J8_AnnulerClosesTheWindow()
+        public void AnnulerClosesTheWindow()
         {
             Form1 form = null;
             RunUi(() =>
@@ -259,7 +259,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J9_TrayIconClickShowsTheMinimisedWindowThenMinimisesIt()
+        public void TrayIconClickShowsTheMinimisedWindowThenMinimisesIt()
         {
             using (Form1 form = NewForm("update.xml", "COMM"))
             {

@@ -73,7 +73,7 @@ namespace Tests
         }
 
         [Fact]
-        public void J1_ResultsPageGivesOneLinePerListingAndThePagerInTheRegistry()
+        public void ResultsPageGivesOneLinePerListingAndThePagerInTheRegistry()
         {
             string article = Article(Martin,
                 Address("<a>12 rue des Lilas, 75001 Paris</a>") + Navbar(true, "<li class=\"phone\"><strong>01.23.45.67.89</strong></li>", "contacterParEmail0123456"),
@@ -166,7 +166,7 @@ namespace Tests
         [Theory]
         [InlineData("<input id=\"email\" value=\"contact@martin.example\" type=\"text\">")]
         [InlineData("<input id=email value=contact@martin.example type=text>")]
-        public void J2_ContactFormGivesTheEmail(string field)
+        public void ContactFormGivesTheEmail(string field)
         {
             mshtml.HTMLDocument doc = Page(ContactForm("<label>Email</label>" + field));
             Assert.Equal("contact@martin.example", new DllPagesJaunesPro.DllPagesJaunesPro().GetEmailDataFromHtmlFile(doc));
