@@ -44,7 +44,7 @@ namespace DllPagesJaunesPro
             // empty.
             bool bOk = false;
             // Per-article flag set by the navbar's itemEmail element and read by the email tab.
-            // Because of this, TypeTitle[9] is filled only when the itemEmail element was reached
+            // Because of this, ListingFields[9] is filled only when the itemEmail element was reached
             // earlier in document order within the same article; it is cleared after every
             // article.
             bool blmail = false;
@@ -53,7 +53,7 @@ namespace DllPagesJaunesPro
             // 6 second phone, 7 mobile, 8 fax, 9 contact id taken from the email tab id, 10 SIRET,
             // 11 NAF, 12 Effectif, 13 website, 14 category. Slot 4 is never assigned, because the
             // output line writes the fixed text France in that column.
-            string[] TypeTitle = new string[] { "", "", "", "", "", "", "", "", "", "", "", "", "", "", "" };
+            string[] ListingFields = new string[] { "", "", "", "", "", "", "", "", "", "", "", "", "", "", "" };
 
             ///
             ///fields used for saving info 
@@ -62,11 +62,11 @@ namespace DllPagesJaunesPro
             // appends to an earlier page's results.
             if (myfileinfo.Exists)
                 myfileinfo.Delete();
-            System.IO.FileStream th = new System.IO.FileStream(strAdrFile, System.IO.FileMode.OpenOrCreate);
+            System.IO.FileStream fileStream = new System.IO.FileStream(strAdrFile, System.IO.FileMode.OpenOrCreate);
 
             // StreamWriter with no encoding argument writes UTF-8 without a byte-order mark; every
             // line it writes ends in CRLF.
-            System.IO.StreamWriter fileWriter = new System.IO.StreamWriter(th);
+            System.IO.StreamWriter fileWriter = new System.IO.StreamWriter(fileStream);
 
             // Each pager value gets its own subkey under HKEY_CURRENT_USER, and the value inside
             // each subkey carries the same name as the last path segment.
@@ -81,9 +81,9 @@ namespace DllPagesJaunesPro
             {
                 // Each listing on the page is one article element; every article produces at most
                 // one output line.
-                mshtml.IHTMLElementCollection divs = Resultdoc.getElementsByTagName("article");
+                mshtml.IHTMLElementCollection elts = Resultdoc.getElementsByTagName("article");
 
-                foreach (mshtml.IHTMLElement divelt in divs)
+                foreach (mshtml.IHTMLElement articleelt in elts)
                 {
 
                     // Any exception thrown while reading an article is swallowed here; the slots
@@ -91,13 +91,13 @@ namespace DllPagesJaunesPro
                     // reaches the next article.
                     try
                     {
-                        if (divelt != null)
+                        if (articleelt != null)
                         {
 
                             // Only the article's direct children are visited; the wrapHeader,
                             // wrapMainContent and boxLinkToWebsite blocks must be immediate
                             // children of the article to be read.
-                            mshtml.IHTMLElementCollection arrivechild = (mshtml.IHTMLElementCollection)divelt.children;
+                            mshtml.IHTMLElementCollection arrivechild = (mshtml.IHTMLElementCollection)articleelt.children;
                             foreach (mshtml.IHTMLElement strelt in arrivechild)
                             {
                                 if (strelt != null)
@@ -131,7 +131,7 @@ namespace DllPagesJaunesPro
                                                         {
                                                             // This slot decides whether the listing is written
                                                             // at all; see the check after the loop.
-                                                            TypeTitle[0] = RestrictnameElt.innerText;
+                                                            ListingFields[0] = RestrictnameElt.innerText;
                                                         }
                                                     }
                                                 }
@@ -169,7 +169,7 @@ namespace DllPagesJaunesPro
                                                                             {
                                                                                 // With a single piece the whole text is taken as the
                                                                                 // street address, and postcode and town stay empty.
-                                                                                TypeTitle[1] = strValues[0];
+                                                                                ListingFields[1] = strValues[0];
                                                                             }
                                                                             else
                                                                             {
@@ -181,10 +181,9 @@ namespace DllPagesJaunesPro
                                                                                 // Paris".
                                                                                 if (strValues != null && strValues.Length > 1 && strValues.Length <= 2)
                                                                                 {
-                                                                                    TypeTitle[1] = strValues[0];
+                                                                                    ListingFields[1] = strValues[0];
 
                                                                                     strAddressValue = strValues[1];
-                                                                                    strValues = null;
 
                                                                                     strValues = strAddressValue.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
@@ -194,7 +193,7 @@ namespace DllPagesJaunesPro
                                                                                         // checking that it is numeric; if the second piece
                                                                                         // has only one word, neither postcode nor town is
                                                                                         // set.
-                                                                                        TypeTitle[2] = strValues[0];
+                                                                                        ListingFields[2] = strValues[0];
                                                                                         //CPVille
 
                                                                                         for (int cpindex = 1; cpindex < strValues.Length; cpindex++)
@@ -203,7 +202,7 @@ namespace DllPagesJaunesPro
                                                                                             // the town value always starts with a space, for
                                                                                             // example " Saint Denis" from the words Saint and
                                                                                             // Denis.
-                                                                                            TypeTitle[3] += " " + strValues[cpindex];
+                                                                                            ListingFields[3] += " " + strValues[cpindex];
                                                                                         }
                                                                                     }
 
@@ -219,9 +218,8 @@ namespace DllPagesJaunesPro
                                                                                         // Paris" the street starts as "Bat A,  12 rue X",
                                                                                         // with a doubled space kept from the split.
                                                                                         bool bCPSaved = false;
-                                                                                        TypeTitle[1] = strValues[0] + ", " + strValues[1];
+                                                                                        ListingFields[1] = strValues[0] + ", " + strValues[1];
                                                                                         strAddressValue = strValues[2];
-                                                                                        strValues = null;
                                                                                         strValues = strAddressValue.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
                                                                                         if (strValues != null && strValues.Length > 1)
@@ -236,14 +234,14 @@ namespace DllPagesJaunesPro
                                                                                                 // town becomes "Paris " with a trailing space.
                                                                                                 if (IsNumericValue(strValues[cpindex]) && strValues[cpindex].Length == 5 && bCPSaved == false)
                                                                                                 {
-                                                                                                    TypeTitle[2] = strValues[cpindex];
+                                                                                                    ListingFields[2] = strValues[cpindex];
                                                                                                     bCPSaved = true;
                                                                                                 }
                                                                                                 else
                                                                                                     if (bCPSaved == true)
-                                                                                                        TypeTitle[3] += strValues[cpindex] + " ";//ville
+                                                                                                        ListingFields[3] += strValues[cpindex] + " ";//ville
                                                                                                     else//Address
-                                                                                                        TypeTitle[1] += strValues[cpindex] + " ";
+                                                                                                        ListingFields[1] += strValues[cpindex] + " ";
                                                                                             }
                                                                                         }
                                                                                     }
@@ -277,7 +275,7 @@ namespace DllPagesJaunesPro
 
                                                                                     if (strValues != null && strValues.Length == 1)
                                                                                     {
-                                                                                        TypeTitle[1] = strValues[0];//address
+                                                                                        ListingFields[1] = strValues[0];//address
                                                                                     }
                                                                                     else
                                                                                     {
@@ -286,9 +284,8 @@ namespace DllPagesJaunesPro
                                                                                         // text branch above.
                                                                                         if (strValues != null && strValues.Length > 1 && strValues.Length <= 2)
                                                                                         {
-                                                                                            TypeTitle[1] = strValues[0];
+                                                                                            ListingFields[1] = strValues[0];
                                                                                             strValue = strValues[1];
-                                                                                            strValues = null;
                                                                                             strValues = strValue.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
                                                                                             if (strValues != null && strValues.Length > 1)
@@ -297,11 +294,11 @@ namespace DllPagesJaunesPro
                                                                                                 // postcode without a numeric check, and the
                                                                                                 // remaining words are added to the town with leading
                                                                                                 // spaces.
-                                                                                                TypeTitle[2] = strValues[0];
+                                                                                                ListingFields[2] = strValues[0];
 
                                                                                                 for (int cpindex = 1; cpindex < strValues.Length; cpindex++)
                                                                                                 {
-                                                                                                    TypeTitle[3] += " " + strValues[cpindex];
+                                                                                                    ListingFields[3] += " " + strValues[cpindex];
                                                                                                 }
                                                                                             }
                                                                                         }
@@ -313,9 +310,8 @@ namespace DllPagesJaunesPro
                                                                                                 // pieces rejoined, and only the third piece is
                                                                                                 // searched for the five-digit postcode.
                                                                                                 bool bCPSaved = false;
-                                                                                                TypeTitle[1] = strValues[0] + ", " + strValues[1];
+                                                                                                ListingFields[1] = strValues[0] + ", " + strValues[1];
                                                                                                 strValue = strValues[2];
-                                                                                                strValues = null;
                                                                                                 strValues = strValue.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
                                                                                                 if (strValues != null && strValues.Length > 1)
@@ -328,14 +324,14 @@ namespace DllPagesJaunesPro
                                                                                                         // each followed by a space.
                                                                                                         if (IsNumericValue(strValues[cpindex]) && strValues[cpindex].Length == 5 && bCPSaved == false)
                                                                                                         {
-                                                                                                            TypeTitle[2] = strValues[cpindex];
+                                                                                                            ListingFields[2] = strValues[cpindex];
                                                                                                             bCPSaved = true;
                                                                                                         }
                                                                                                         else
                                                                                                             if (bCPSaved == true)
-                                                                                                                TypeTitle[3] += strValues[cpindex] + " ";
+                                                                                                                ListingFields[3] += strValues[cpindex] + " ";
                                                                                                             else
-                                                                                                                TypeTitle[1] += strValues[cpindex] + " ";
+                                                                                                                ListingFields[1] += strValues[cpindex] + " ";
                                                                                                     }
                                                                                                 }
 
@@ -405,13 +401,13 @@ namespace DllPagesJaunesPro
                                                                                                         mshtml.IHTMLElementCollection Listofnums = phoneITemrelated.children as mshtml.IHTMLElementCollection;
                                                                                                         if (Listofnums != null && Listofnums.length > 0)
                                                                                                         {
-                                                                                                            foreach (mshtml.IHTMLElement numportable in Listofnums)
+                                                                                                            foreach (mshtml.IHTMLElement numberelt in Listofnums)
                                                                                                             {
-                                                                                                                if (!string.IsNullOrEmpty(numportable.className) && numportable.className.Equals("phone", StringComparison.CurrentCultureIgnoreCase))
+                                                                                                                if (!string.IsNullOrEmpty(numberelt.className) && numberelt.className.Equals("phone", StringComparison.CurrentCultureIgnoreCase))
                                                                                                                 {
                                                                                                                     // The number itself is the text of the first STRONG
                                                                                                                     // child of the number element.
-                                                                                                                    mshtml.IHTMLElement strongchildtag = getchildByTagname(numportable, "STRONG");
+                                                                                                                    mshtml.IHTMLElement strongchildtag = getchildByTagname(numberelt, "STRONG");
                                                                                                                     if (strongchildtag != null)
                                                                                                                     {
                                                                                                                         string numstrval = strongchildtag.innerText;
@@ -421,11 +417,11 @@ namespace DllPagesJaunesPro
                                                                                                                             // slot 6; a third is dropped. Dots are removed and
                                                                                                                             // the literal text "&nbsp;" is replaced, so
                                                                                                                             // "01.23.45.67.89" is stored as "0123456789".
-                                                                                                                            if (string.IsNullOrEmpty(TypeTitle[5].Trim()))
-                                                                                                                                TypeTitle[5] = numstrval.Trim().Replace("&nbsp;", " ").Replace(".", "");
+                                                                                                                            if (string.IsNullOrEmpty(ListingFields[5].Trim()))
+                                                                                                                                ListingFields[5] = numstrval.Trim().Replace("&nbsp;", " ").Replace(".", "");
                                                                                                                             else
-                                                                                                                                if (string.IsNullOrEmpty(TypeTitle[6].Trim()))
-                                                                                                                                    TypeTitle[6] = numstrval.Trim().Replace("&nbsp;", " ").Replace(".", "");
+                                                                                                                                if (string.IsNullOrEmpty(ListingFields[6].Trim()))
+                                                                                                                                    ListingFields[6] = numstrval.Trim().Replace("&nbsp;", " ").Replace(".", "");
 
                                                                                                                         }
                                                                                                                     }
@@ -433,36 +429,36 @@ namespace DllPagesJaunesPro
 
                                                                                                                 }
                                                                                                                 else
-                                                                                                                    if (!string.IsNullOrEmpty(numportable.className) && numportable.className.Equals("mobile", StringComparison.CurrentCultureIgnoreCase))
+                                                                                                                    if (!string.IsNullOrEmpty(numberelt.className) && numberelt.className.Equals("mobile", StringComparison.CurrentCultureIgnoreCase))
                                                                                                                     {
                                                                                                                         // Only the first mobile number is kept, with the
                                                                                                                         // same trimming and dot removal as the phones.
-                                                                                                                        mshtml.IHTMLElement ChildPortableTag = getchildByTagname(numportable, "STRONG");
+                                                                                                                        mshtml.IHTMLElement ChildPortableTag = getchildByTagname(numberelt, "STRONG");
                                                                                                                         if (ChildPortableTag != null)
                                                                                                                         {
                                                                                                                             string numstrval = ChildPortableTag.innerText;
                                                                                                                             if (!string.IsNullOrEmpty(numstrval))
                                                                                                                             {
-                                                                                                                                if (string.IsNullOrEmpty(TypeTitle[7].Trim()))
-                                                                                                                                    TypeTitle[7] = numstrval.Trim().Replace("&nbsp;", " ").Replace(".", "");
+                                                                                                                                if (string.IsNullOrEmpty(ListingFields[7].Trim()))
+                                                                                                                                    ListingFields[7] = numstrval.Trim().Replace("&nbsp;", " ").Replace(".", "");
 
                                                                                                                             }
 
                                                                                                                         }
                                                                                                                     }
                                                                                                                     else
-                                                                                                                        if (!string.IsNullOrEmpty(numportable.className) && numportable.className.Equals("fax", StringComparison.CurrentCultureIgnoreCase))
+                                                                                                                        if (!string.IsNullOrEmpty(numberelt.className) && numberelt.className.Equals("fax", StringComparison.CurrentCultureIgnoreCase))
                                                                                                                         {
                                                                                                                             // Only the first fax number is kept, cleaned the
                                                                                                                             // same way.
-                                                                                                                            mshtml.IHTMLElement ChildFax = getchildByTagname(numportable, "STRONG");
+                                                                                                                            mshtml.IHTMLElement ChildFax = getchildByTagname(numberelt, "STRONG");
                                                                                                                             if (ChildFax != null)
                                                                                                                             {
                                                                                                                                 string numstrval = ChildFax.innerText;
                                                                                                                                 if (!string.IsNullOrEmpty(numstrval))
                                                                                                                                 {
-                                                                                                                                    if (string.IsNullOrEmpty(TypeTitle[8].Trim()))
-                                                                                                                                        TypeTitle[8] = numstrval.Trim().Replace("&nbsp;", " ").Replace(".", "");
+                                                                                                                                    if (string.IsNullOrEmpty(ListingFields[8].Trim()))
+                                                                                                                                        ListingFields[8] = numstrval.Trim().Replace("&nbsp;", " ").Replace(".", "");
 
                                                                                                                                 }
                                                                                                                             }
@@ -485,14 +481,14 @@ namespace DllPagesJaunesPro
                                                                                     // the tab element's id. An id shorter than the
                                                                                     // prefix makes Substring throw, and the per-article
                                                                                     // catch then drops the rest of this listing.
-                                                                                    string tabinerval = "contacterParEmail";
-                                                                                    string strvalss = tabeltitem.id.Substring(tabinerval.Length);
+                                                                                    string strIdPrefix = "contacterParEmail";
+                                                                                    string strContactId = tabeltitem.id.Substring(strIdPrefix.Length);
 
                                                                                     // Slot 9 is written only when an itemEmail element
                                                                                     // has already been seen in this article; otherwise
                                                                                     // the id computed above is discarded.
                                                                                     if (blmail)
-                                                                                        TypeTitle[9] = strvalss;
+                                                                                        ListingFields[9] = strContactId;
 
                                                                                 }
                                                                         }
@@ -513,14 +509,14 @@ namespace DllPagesJaunesPro
                                                                                 {
                                                                                     //retreive email
 
-                                                                                    string strvalss = "wrapperTabs";
+                                                                                    string strTabsPattern = "wrapperTabs";
                                                                                     // IndexOf returns -1 when wrapperTabs is absent, and
                                                                                     // Substring then throws; the same happens when fewer
                                                                                     // than 19 characters follow the match. Either way
                                                                                     // the per-article catch skips the rest of the
                                                                                     // listing.
-                                                                                    int posptern = navbaritem.innerHTML.IndexOf(strvalss, StringComparison.CurrentCultureIgnoreCase);
-                                                                                    string strvalss2 = navbaritem.innerHTML.Substring(posptern, strvalss.Length + 19);
+                                                                                    int posptern = navbaritem.innerHTML.IndexOf(strTabsPattern, StringComparison.CurrentCultureIgnoreCase);
+                                                                                    navbaritem.innerHTML.Substring(posptern, strTabsPattern.Length + 19);
                                                                                     // Set only after the Substring above succeeds, so
                                                                                     // this flag means an itemEmail whose inner HTML
                                                                                     // contains the pattern.
@@ -543,10 +539,10 @@ namespace DllPagesJaunesPro
                                             // The main-content block holds the category list and
                                             // the company registration data, both one level below
                                             // a wrapContent child.
-                                            mshtml.IHTMLElementCollection WrapCowontetArrival = strelt.children as mshtml.IHTMLElementCollection;
-                                            if (WrapCowontetArrival != null && WrapCowontetArrival.length > 0)
+                                            mshtml.IHTMLElementCollection mainContentchild = strelt.children as mshtml.IHTMLElementCollection;
+                                            if (mainContentchild != null && mainContentchild.length > 0)
                                             {
-                                                foreach (mshtml.IHTMLElement bigcontent in WrapCowontetArrival)
+                                                foreach (mshtml.IHTMLElement bigcontent in mainContentchild)
                                                 {
                                                     if (!string.IsNullOrEmpty(bigcontent.className) && bigcontent.className.Equals("wrapContent", StringComparison.CurrentCultureIgnoreCase))
                                                     {
@@ -567,7 +563,7 @@ namespace DllPagesJaunesPro
                                                                         foreach (mshtml.IHTMLElement rubitem in rubriquechild)
                                                                         {
                                                                             if (rubitem != null)
-                                                                                TypeTitle[14] = TypeTitle[14] + " " + rubitem.innerText;
+                                                                                ListingFields[14] = ListingFields[14] + " " + rubitem.innerText;
                                                                         }
                                                                     }
 
@@ -607,20 +603,20 @@ namespace DllPagesJaunesPro
                                                                                                     {
                                                                                                         // The value keeps any space that follows the colon,
                                                                                                         // so "SIRET : 123" is stored as " 123".
-                                                                                                        TypeTitle[10] = strvalr.Trim().Replace("&nbsp;", " ").Substring(Colonpos + 1);//siret
+                                                                                                        ListingFields[10] = strvalr.Trim().Replace("&nbsp;", " ").Substring(Colonpos + 1);//siret
 
 
                                                                                                     }
                                                                                                     else
                                                                                                         if (strvalr.Contains("NAF"))
                                                                                                         {
-                                                                                                            TypeTitle[11] = strvalr.Trim().Replace("&nbsp;", " ").Substring(Colonpos + 1);//naf
+                                                                                                            ListingFields[11] = strvalr.Trim().Replace("&nbsp;", " ").Substring(Colonpos + 1);//naf
 
                                                                                                         }
                                                                                                         else
                                                                                                             if (strvalr.Contains("Effectif"))
                                                                                                             {
-                                                                                                                TypeTitle[12] = strvalr.Trim().Replace("&nbsp;", " ").Substring(Colonpos + 1);//EFFECTIF
+                                                                                                                ListingFields[12] = strvalr.Trim().Replace("&nbsp;", " ").Substring(Colonpos + 1);//EFFECTIF
 
                                                                                                             }
                                                                                                 }
@@ -650,7 +646,7 @@ namespace DllPagesJaunesPro
                                                 // class externalLink, not its href, so it holds
                                                 // whatever the link displays.
                                                 if (eltlink != null)
-                                                    TypeTitle[13] = eltlink.innerText;
+                                                    ListingFields[13] = eltlink.innerText;
                                             }
                                 }
                             }
@@ -658,16 +654,16 @@ namespace DllPagesJaunesPro
 
                             // Articles without a name produce no line even if they carry an
                             // address or phone numbers.
-                            if (TypeTitle[0] != "")
+                            if (ListingFields[0] != "")
                             {
 
                                 // One line with fifteen "#$"-separated fields in slot order, with
                                 // France fixed in the fifth column; an empty field shows as two
                                 // separators in a row, for example "Name#$#$...".
-                                fileWriter.Write(TypeTitle[0] + "#$" + TypeTitle[1] + "#$" + TypeTitle[2] + "#$"
-                                    + TypeTitle[3] + "#$France#$" + TypeTitle[5] + "#$" + TypeTitle[6] + "#$" + TypeTitle[7] + "#$"
-                                    + TypeTitle[8] + "#$" + TypeTitle[9] + "#$" + TypeTitle[10] + "#$" + TypeTitle[11] + "#$"
-                                    + TypeTitle[12] + "#$" + TypeTitle[13] + "#$" + TypeTitle[14] + "\r\n"
+                                fileWriter.Write(ListingFields[0] + "#$" + ListingFields[1] + "#$" + ListingFields[2] + "#$"
+                                    + ListingFields[3] + "#$France#$" + ListingFields[5] + "#$" + ListingFields[6] + "#$" + ListingFields[7] + "#$"
+                                    + ListingFields[8] + "#$" + ListingFields[9] + "#$" + ListingFields[10] + "#$" + ListingFields[11] + "#$"
+                                    + ListingFields[12] + "#$" + ListingFields[13] + "#$" + ListingFields[14] + "\r\n"
                                     );
                                 bOk = true;
 
@@ -690,21 +686,21 @@ namespace DllPagesJaunesPro
                         // category slots are built with +=, and phone slots are filled only
                         // when empty; without the reset one article's values would leak into
                         // the next.
-                        TypeTitle[0] = "";
-                        TypeTitle[1] = "";
-                        TypeTitle[2] = "";
-                        TypeTitle[3] = "";
+                        ListingFields[0] = "";
+                        ListingFields[1] = "";
+                        ListingFields[2] = "";
+                        ListingFields[3] = "";
 
-                        TypeTitle[5] = "";
-                        TypeTitle[6] = "";
-                        TypeTitle[7] = "";
-                        TypeTitle[8] = "";
-                        TypeTitle[9] = "";
-                        TypeTitle[10] = "";
-                        TypeTitle[11] = "";
-                        TypeTitle[12] = "";
-                        TypeTitle[13] = "";
-                        TypeTitle[14] = "";//rubrique
+                        ListingFields[5] = "";
+                        ListingFields[6] = "";
+                        ListingFields[7] = "";
+                        ListingFields[8] = "";
+                        ListingFields[9] = "";
+                        ListingFields[10] = "";
+                        ListingFields[11] = "";
+                        ListingFields[12] = "";
+                        ListingFields[13] = "";
+                        ListingFields[14] = "";//rubrique
 
                         // The email flag is cleared for the same reason, so an itemEmail in
                         // one article cannot let the next article record a contact id.
@@ -715,14 +711,13 @@ namespace DllPagesJaunesPro
 
                 // récuperer la valeur du numéro de page actuel ET le nombre de page max 
 
-                divs = null;
                 // The second pass runs once for the page, after all articles, and reads the pager
                 // from the first UL whose class is exactly "blockGauge sc".
-                divs = Resultdoc.getElementsByTagName("UL");
+                elts = Resultdoc.getElementsByTagName("UL");
 
-                if (divs != null && divs.length > 0)
+                if (elts != null && elts.length > 0)
                 {
-                    foreach (mshtml.IHTMLElement ulelt in divs)
+                    foreach (mshtml.IHTMLElement ulelt in elts)
                     {
                         if (ulelt != null)
                         {
@@ -732,10 +727,10 @@ namespace DllPagesJaunesPro
                             if (!string.IsNullOrEmpty(ulelt.className) && ulelt.className.Equals("blockGauge sc", StringComparison.CurrentCultureIgnoreCase))
                             {
                                 // class nametrouver=blockGauge sc
-                                mshtml.IHTMLElementCollection ullistdside = ulelt.children as mshtml.IHTMLElementCollection;
-                                if (ullistdside != null && ullistdside.length > 0)
+                                mshtml.IHTMLElementCollection gaugeitems = ulelt.children as mshtml.IHTMLElementCollection;
+                                if (gaugeitems != null && gaugeitems.length > 0)
                                 {
-                                    foreach (mshtml.IHTMLElement litem in ullistdside)
+                                    foreach (mshtml.IHTMLElement litem in gaugeitems)
                                     {
                                         // The next-page item must be an LI whose class is exactly
                                         // linkNext.
@@ -887,7 +882,7 @@ namespace DllPagesJaunesPro
             // The writer is closed before the stream it wraps, which flushes buffered lines into
             // the file before returning.
             fileWriter.Close();
-            th.Close();
+            fileStream.Close();
 
 
             // True means at least one listing line was written; the registry values may have been
@@ -909,7 +904,7 @@ namespace DllPagesJaunesPro
             // missing.
             string strEmailvalue = "";
 
-            mshtml.IHTMLElementCollection tds = null;
+            mshtml.IHTMLElementCollection formchildren = null;
 
             // Set once a value= token has been read; it is used to break out of each enclosing
             // loop in turn.
@@ -923,63 +918,63 @@ namespace DllPagesJaunesPro
                 mshtml.IHTMLElement elt = Resultdoc.getElementById("qqfdForm");
                 if (elt != null)
                 {
-                    tds = (mshtml.IHTMLElementCollection)elt.children;
+                    formchildren = (mshtml.IHTMLElementCollection)elt.children;
 
-                    if (tds != null)
+                    if (formchildren != null)
                     {
 
 
 
-                        foreach (mshtml.IHTMLElement tdelt in tds)
+                        foreach (mshtml.IHTMLElement formchild in formchildren)
                         {
                             try
                             {
                                 // Unlike the other tests, this one matches any class that begins
                                 // with fieldsetWrapper, after trimming, so extra classes after it
                                 // are allowed.
-                                if (tdelt != null && !string.IsNullOrEmpty(tdelt.className) && tdelt.className.Trim().StartsWith("fieldsetWrapper", StringComparison.CurrentCultureIgnoreCase))
+                                if (formchild != null && !string.IsNullOrEmpty(formchild.className) && formchild.className.Trim().StartsWith("fieldsetWrapper", StringComparison.CurrentCultureIgnoreCase))
                                 {
-                                    mshtml.IHTMLElementCollection innerleveldeucheck = (mshtml.IHTMLElementCollection)tdelt.children; // check sur la condition du nom du td
-                                    if (innerleveldeucheck != null)
+                                    mshtml.IHTMLElementCollection fieldsetchildren = (mshtml.IHTMLElementCollection)formchild.children;
+                                    if (fieldsetchildren != null)
                                     {
-                                        foreach (mshtml.IHTMLElement examleltdeuch in innerleveldeucheck)
+                                        foreach (mshtml.IHTMLElement fieldsetchild in fieldsetchildren)
                                         {
 
                                             // Within a matching fieldset, only direct children
                                             // whose trimmed class is exactly contactInternet are
                                             // searched.
-                                            if (examleltdeuch != null && !string.IsNullOrEmpty(examleltdeuch.className) && examleltdeuch.className.Trim().Equals("contactInternet", StringComparison.CurrentCultureIgnoreCase))
+                                            if (fieldsetchild != null && !string.IsNullOrEmpty(fieldsetchild.className) && fieldsetchild.className.Trim().Equals("contactInternet", StringComparison.CurrentCultureIgnoreCase))
                                             {
-                                                mshtml.IHTMLElementCollection targetchildren = (mshtml.IHTMLElementCollection)examleltdeuch.children;
+                                                mshtml.IHTMLElementCollection targetchildren = (mshtml.IHTMLElementCollection)fieldsetchild.children;
 
 
                                                 if (targetchildren != null && targetchildren.length > 0)
                                                 {
 
-                                                    foreach (mshtml.IHTMLElement tartgetelement in targetchildren)
+                                                    foreach (mshtml.IHTMLElement targetelement in targetchildren)
                                                     {
                                                         // Each wrapperField child is scanned for an element
                                                         // whose markup has both an id and a value attribute.
-                                                        if (tartgetelement != null && !string.IsNullOrEmpty(tartgetelement.className) && tartgetelement.className.Trim().Equals("wrapperField", StringComparison.CurrentCultureIgnoreCase))
+                                                        if (targetelement != null && !string.IsNullOrEmpty(targetelement.className) && targetelement.className.Trim().Equals("wrapperField", StringComparison.CurrentCultureIgnoreCase))
                                                         {
-                                                            mshtml.IHTMLElementCollection targetchildrenll = (mshtml.IHTMLElementCollection)tartgetelement.children;
-                                                            if (targetchildrenll != null && targetchildrenll.length > 0)
+                                                            mshtml.IHTMLElementCollection wrapperchildren = (mshtml.IHTMLElementCollection)targetelement.children;
+                                                            if (wrapperchildren != null && wrapperchildren.length > 0)
                                                             {
-                                                                foreach (mshtml.IHTMLElement refinstrtag in targetchildrenll)
+                                                                foreach (mshtml.IHTMLElement fieldelt in wrapperchildren)
                                                                 {
 
 
-                                                                    if (refinstrtag != null)
+                                                                    if (fieldelt != null)
                                                                     {
                                                                         // The test is on raw outerHTML text, so any element
                                                                         // whose markup contains both substrings qualifies,
                                                                         // not only input fields.
-                                                                        if (!string.IsNullOrEmpty(refinstrtag.outerHTML) && refinstrtag.outerHTML.Contains("value=") && refinstrtag.outerHTML.Contains("id="))
+                                                                        if (!string.IsNullOrEmpty(fieldelt.outerHTML) && fieldelt.outerHTML.Contains("value=") && fieldelt.outerHTML.Contains("id="))
                                                                         {
                                                                             // Splitting the markup on spaces isolates attribute
                                                                             // tokens; a value that itself contains a space is
                                                                             // cut at the first space.
-                                                                            string[] strValues = refinstrtag.outerHTML.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                                                                            string[] strValues = fieldelt.outerHTML.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                                                                             foreach (string strval in strValues)
                                                                             {
                                                                                 if (strval.StartsWith("value="))
@@ -1125,7 +1120,7 @@ namespace DllPagesJaunesPro
         private string GetPagesJaunesProParameters(string domaineName, string LocalStrUrl, System.Text.Encoding ByteEncoding)
         {
             // To decode the submitted data
-            string strtitle = "";
+            string strUrl = "";
             byte[] bytes = null;
 
 
@@ -1157,9 +1152,9 @@ namespace DllPagesJaunesPro
 
                 char[] decodedChars = new char[charCount];
 
-                int wouldbeCharacterCount = decoder.GetChars(bytes, 0, bytes.Length, decodedChars, 0);
+                decoder.GetChars(bytes, 0, bytes.Length, decodedChars, 0);
 
-                strtitle = "http://" + domaineName + new string(decodedChars);
+                strUrl = "http://" + domaineName + new string(decodedChars);
 
 
 
@@ -1169,7 +1164,7 @@ namespace DllPagesJaunesPro
 
             }
 
-            return strtitle;
+            return strUrl;
         }
 
         /// <summary>
@@ -1184,9 +1179,7 @@ namespace DllPagesJaunesPro
             if (string.IsNullOrEmpty(Strvalue)) return false;
             else
             {
-                char[] TargetChar = new char[Strvalue.Length];
-
-                TargetChar = Strvalue.ToCharArray();
+                char[] TargetChar = Strvalue.ToCharArray();
                 for (int index = 0; index < Strvalue.Length; index++)
                 {
                     // Only the characters 0 to 9 pass, so "75001" is numeric while "7500A", "-5"
