@@ -39,7 +39,7 @@ namespace JaltaTo
         private object fileNameValue;
         private object versionValue;
         private object dateversionValue;
-        private bool XlmDownloadok;
+        private bool XmlDownloadok;
         private bool boolgarantie;
         private Microsoft.Win32.RegistryKey regSerial;
         private static TimeSpan CaptureWaitTime = new TimeSpan(0, 0, 2);
@@ -348,9 +348,9 @@ namespace JaltaTo
 
             try
             {
-                XlmDownloadok = false;
+                XmlDownloadok = false;
                 wc.DownloadFile(UrlToload + "//" + urlDownload.Trim(), uploadpath + "\\" + urlDownload.Trim());
-                XlmDownloadok = true;
+                XmlDownloadok = true;
             }
             catch
             {
@@ -428,17 +428,17 @@ namespace JaltaTo
         // Kill tasks Applicationname.exe
         private void KillAppExe(String nomProcess)
         {
-            String toto = nomProcess.Replace(".exe", "").ToUpper();
-            System.Diagnostics.Process[] pT = System.Diagnostics.Process.GetProcessesByName(toto);
+            String nomSansExe = nomProcess.Replace(".exe", "").ToUpper();
+            System.Diagnostics.Process[] processus = System.Diagnostics.Process.GetProcessesByName(nomSansExe);
 
             Application.DoEvents();
 
-            foreach (System.Diagnostics.Process piko in pT)
+            foreach (System.Diagnostics.Process unProcessus in processus)
             {
-                piko.Kill();
-                piko.WaitForExit();
-                piko.Close();
-                piko.Dispose();
+                unProcessus.Kill();
+                unProcessus.WaitForExit();
+                unProcessus.Close();
+                unProcessus.Dispose();
             }
 
         }
@@ -462,7 +462,7 @@ namespace JaltaTo
                 }
 
                 String vMj = versionValue.ToString().Replace(".", "").Trim();
-                String vRegistre = refNumvers.ToString().Replace(".", "").Trim();
+                String vRegistre = refNumvers.Replace(".", "").Trim();
 
                 if (String.IsNullOrEmpty(vRegistre) || String.IsNullOrEmpty(vMj))
                 {
@@ -521,7 +521,7 @@ namespace JaltaTo
             FileInfo[] MyfilesArray = null;
 
             String filName = "";
-            FileInfo filefrom = null;
+            FileInfo fileDestination = null;
                      
 
             try
@@ -534,13 +534,13 @@ namespace JaltaTo
 
                     if (String.IsNullOrEmpty(filName) == false && !filName.Equals(xmlupdateName))
                     {
-                        filefrom = new FileInfo(produitpath+"\\"+filName);
+                        fileDestination = new FileInfo(produitpath+"\\"+filName);
 
-                        if (filefrom.Exists)
+                        if (fileDestination.Exists)
                         {
-                            System.IO.File.Delete(filefrom.FullName);
+                            System.IO.File.Delete(fileDestination.FullName);
                         }
-                        System.IO.File.Move(MyFile.FullName, filefrom.FullName);
+                        System.IO.File.Move(MyFile.FullName, fileDestination.FullName);
                     }
                 }
                 return true;
@@ -736,12 +736,12 @@ namespace JaltaTo
                     bw.Write(bResp, 0, iReadSize);
                     TOTAL_SIZE += iReadSize;
 
-                    //mise a jour Pouc
-                    double Pouc = (TOTAL_SIZE * 100) / TOTAL_LENGTH;
+                    //mise a jour du pourcentage
+                    double Pourcentage = (TOTAL_SIZE * 100) / TOTAL_LENGTH;
 
                     IncrementProgress(TOTAL_SIZE);
                     if (TOTAL_LENGTH > 0)
-                        MethodeDelegateTxt(Pouc.ToString("0.0") + "%", lbl_progressValue);
+                        MethodeDelegateTxt(Pourcentage.ToString("0.0") + "%", lbl_progressValue);
                     Application.DoEvents();
                 }
 
