@@ -68,7 +68,7 @@ namespace DllPageWebProcess {
         {
         }
 
-        // MÃ©thodes d'accÃ©s
+        // Méthodes d'accès
         public string base_courante
         {
             get
@@ -322,15 +322,10 @@ namespace DllPageWebProcess {
         {
             string stradress ="http://www.pagesjaunes.fr/trouverlesprofessionnels/afficherQqfd.do?idBloc={0}";
             string strUrl, straid;
-            String StrHtmlPageJaune="";
+            String StrEmail="";
             int iRetRes = 0;
-            string str;
-            String[] saAdr = new String[15];
-            String[] saContactData = new String[15];
-
-            String strAdrBloc =strAdr;
-            saAdr = strAdrBloc.Split(';');
-            saContactData = new String[saAdr.Length];
+            String[] saAdr = strAdr.Split(';');
+            String[] saContactData = new String[saAdr.Length];
 
             //Cree l'objet WebBrowser pour la gestion de l'url et des evenements
             // de navigation
@@ -346,21 +341,20 @@ namespace DllPageWebProcess {
             NavigateBrowser.Refresh(WebBrowserRefreshOption.IfExpired);
             
             try{
-                foreach (String strSiret in saAdr)
+                foreach (String strId in saAdr)
                 {
-                    straid = strSiret;
+                    straid = strId;
                     if(!string.IsNullOrEmpty(straid) && !string.IsNullOrEmpty(straid.Trim()))
                     {
                         straid = straid.Trim();
                         strUrl =string.Format(stradress,straid);
-                        StrHtmlPageJaune = GetUrlEmailData(strUrl);
-                        if( !StrHtmlPageJaune.Contains("@") ) StrHtmlPageJaune="";
-                        saContactData[iRetRes] = StrHtmlPageJaune;
+                        StrEmail = GetUrlEmailData(strUrl);
+                        if( !StrEmail.Contains("@") ) StrEmail="";
+                        saContactData[iRetRes] = StrEmail;
                      }
                     iRetRes++;
                 }
-            } catch(Exception ex) {
-                str=ex.Message;
+            } catch(Exception) {
               }
             return saContactData;
         }
@@ -369,9 +363,6 @@ namespace DllPageWebProcess {
             WebBrowserDocumentCompletedEventArgs e)
         {
             string strurl = e.Url.ToString();
-            string path = Path.GetTempPath();
-            string filepath = path + "JalsarenUrlHtml.html";
-            string UrlpathData = path + "PjProUrlData.bin";
             
             if(IsUrlPageJaunes(strurl) == false )return;
                 
@@ -387,18 +378,17 @@ namespace DllPageWebProcess {
         {
             string path = Path.GetTempPath();
             string filepath = path + "JalsarenUrlHtml.html";
-            string UrlpathData = path + "PjProUrlData.bin";
             string StrHtmlPageJaune;
             StreamWriter htmlwriter = new StreamWriter(filepath);
             try
             {
-                StrHtmlPageJaune = NavigateBrowser.Document.Body.InnerHtml.ToString();
+                StrHtmlPageJaune = NavigateBrowser.Document.Body.InnerHtml;
                 htmlwriter.Write(StrHtmlPageJaune);
                 htmlwriter.Close();
                 htmlwriter.Dispose();
             }finally 
             {
-                if (htmlwriter != null) ((IDisposable)htmlwriter).Dispose();
+                if (htmlwriter != null) htmlwriter.Dispose();
             }
         }
 
